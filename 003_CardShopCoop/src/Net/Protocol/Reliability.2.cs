@@ -1,0 +1,4 @@
+namespace CardShopCoop.Net.Protocol
+{
+    public enum Reliability { Reliable, Transient }
+}

@@ -16,9 +16,10 @@ namespace CardShopCoop.Api
         public ICoopPeer Peer;
 
         /// <summary>
-        /// Both hooks do nothing by default. ActionMessageMetadata checks whether OnUndo is
+        /// The hooks do nothing by default. ActionMessageMetadata checks whether OnUndo is
         /// overridden.
         /// </summary>
+        public virtual void OnApply() { }
         public virtual void OnUndo(ActionResponseMessage response) { }
         public virtual void OnMerge(ActionResponseMessage response) { }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Logging;
-using BepInEx.Bootstrap;
 using HarmonyLib;
 using UnityEngine;
 
@@ -66,49 +65,6 @@ namespace CardShopCoop.Api {
         throw new InvalidOperationException("Co-op action runtime is not active.");
       }
       return binding;
-    }
-  }
-}
-
-namespace CardShopCoop.Api {
-  /// <summary>
-  /// Get leaves null handling to CoopApi; Set and Remove reject a null customer or worker first.
-  /// </summary>
-  public static class NpcInformationExtensions {
-    public static T GetExtendedInformation<T>(this Customer customer) where T : class {
-      return CoopApi.GetExtendedInformation<T>(customer);
-    }
-
-    public static void SetExtendedInformation<T>(this Customer customer, T information) where T : class {
-      if (customer == null) {
-        throw new ArgumentNullException(nameof(customer));
-      }
-      CoopApi.SetExtendedInformation(customer, information);
-    }
-
-    public static bool RemoveExtendedInformation<T>(this Customer customer) where T : class {
-      if (customer == null) {
-        throw new ArgumentNullException(nameof(customer));
-      }
-      return CoopApi.RemoveExtendedInformation<T>(customer);
-    }
-
-    public static T GetExtendedInformation<T>(this Worker worker) where T : class {
-      return CoopApi.GetExtendedInformation<T>(worker);
-    }
-
-    public static void SetExtendedInformation<T>(this Worker worker, T information) where T : class {
-      if (worker == null) {
-        throw new ArgumentNullException(nameof(worker));
-      }
-      CoopApi.SetExtendedInformation(worker, information);
-    }
-
-    public static bool RemoveExtendedInformation<T>(this Worker worker) where T : class {
-      if (worker == null) {
-        throw new ArgumentNullException(nameof(worker));
-      }
-      return CoopApi.RemoveExtendedInformation<T>(worker);
     }
   }
 }

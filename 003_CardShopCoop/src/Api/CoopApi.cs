@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Reflection;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using CardShopCoop.Net;
 using CardShopCoop.Net.Connection;

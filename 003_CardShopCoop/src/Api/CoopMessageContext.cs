@@ -1,8 +1,6 @@
 using System;
-using BepInEx.Configuration;
 using CardShopCoop.Net;
 using CardShopCoop.Net.Connection;
-using CardShopCoop.Net.Persistence;
 using UnityEngine;
 
 namespace CardShopCoop.Api
@@ -24,9 +22,9 @@ namespace CardShopCoop.Api
         }
 
         /// <summary>
-        /// False when there is no peer. Only the Joined and Ready states count.
+        /// False when there is no peer. Only the states past the handshake, Transferring and FullyJoined, count.
         /// </summary>
         public bool IsAuthenticated
-            => Peer?.State is ConnectionState.Joined or ConnectionState.Ready;
+            => Peer?.State is ConnectionState.Transferring or ConnectionState.FullyJoined;
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using BepInEx.Configuration;
 using CardShopCoop.Net.Connection;
 using CardShopCoop.Net.Messages;
-using CardShopCoop.Net.Persistence;
 using UnityEngine;
 
 namespace CardShopCoop.Api

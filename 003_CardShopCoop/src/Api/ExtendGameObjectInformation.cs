@@ -1,6 +1,4 @@
 using System;
-using CardShopCoop.Net.Engine;
-using CardShopCoop.Net.Members;
 
 namespace CardShopCoop.Api
 {

@@ -2,11 +2,6 @@ using System;
 
 namespace CardShopCoop.Api
 {
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
-    public sealed class GlobalInformationAttribute : Attribute
-    {
-    }
-
     /// <summary>
     /// Assigning null to Value removes the stored entry rather than storing null, so reading it
     /// afterwards follows the no-value path.

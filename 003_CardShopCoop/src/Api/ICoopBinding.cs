@@ -19,5 +19,15 @@ namespace CardShopCoop.Api
         object GetGlobalInformation(Type informationType);
         void SetGlobalInformation(Type informationType, object information);
         bool RemoveGlobalInformation(Type informationType);
+        bool ActionActive { get; }
+        bool IsReconciling { get; }
+        bool IsApplying { get; }
+        Guid Submit(string key, ActionMessage message, Action apply, Action<ActionResponseMessage> undo);
+        void Ack(Guid actionId);
+        void AckOrApply(Guid actionId, Action apply);
+        void Confirm(Guid actionId, Action apply);
+        void ApplyAuthoritative(Guid actionId, Action apply);
+        bool IsPending(Guid actionId);
+        void Rollback(ICoopContext context, int connectionId, Guid actionId);
     }
 }

@@ -108,7 +108,7 @@ namespace CardShopCoop.Modules.World
         }
     }
 
-    public abstract class PlayerBoxInteractionRequestMessage : WorldIntentMessage
+    public abstract class PlayerBoxInteractionRequestMessage : WorldIntentMessage, IPlayerBoxAction
     {
         public InteractablePackagingBox Box;
     }

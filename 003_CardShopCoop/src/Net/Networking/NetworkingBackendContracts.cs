@@ -1,6 +1,5 @@
 using System;
 using CardShopCoop.Net.Connection;
-using CardShopCoop.Net.Members;
 
 namespace CardShopCoop.Net.Networking
 {

@@ -1,4 +1,0 @@
-namespace CardShopCoop.Net.Protocol
-{
-    public enum Reliability { Reliable, Transient }
-}

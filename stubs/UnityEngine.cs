@@ -19,9 +19,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
     }
 
-    public class Behaviour : Component { }
-
-    public class MonoBehaviour : Behaviour { }
+    public class MonoBehaviour : Component { }
 
     public sealed class GameObject : Object
     {
@@ -60,8 +58,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
-
-        public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 
     public struct Quaternion

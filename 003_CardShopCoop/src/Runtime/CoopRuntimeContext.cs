@@ -263,24 +263,28 @@ namespace CardShopCoop.Runtime
 
         public void BroadcastExcept(ICoopPeer peer, INetMessage message)
         {
-            foreach (var other in _peers.ToArray())
-                if (other != peer) other.Send(message);
+            if (_peers.Count == 0) return;
+            var datagram = Encode(message);
+            foreach (CoopPeer other in _peers.ToArray())
+                if (other != peer) Deliver(other, message, datagram);
         }
 
-        internal void SendTo(CoopPeer peer, INetMessage message)
+        internal void SendTo(CoopPeer peer, INetMessage message) => Deliver(peer, message, Encode(message));
+
+        /// <summary>The datagram of a message: its registered type name, a line break, its JSON.</summary>
+        private ArraySegment<byte> Encode(INetMessage message)
         {
             if (message == null) throw new ArgumentNullException(nameof(message));
             var type = message.GetType();
             if (!_binding.IsRegistered(type))
                 throw new InvalidOperationException(type.FullName + " is not a [NetworkMessage] of a registered assembly.");
-            if (peer.IsSelf)
-            {
-                Dispatch(peer, message);
-                return;
-            }
-            if (_bearer == null || !_connections.ContainsKey(peer.Endpoint)) return;
-            var bytes = Encoding.UTF8.GetBytes(type.FullName + "\n" + JsonConvert.SerializeObject(message));
-            _bearer.Send(peer.Endpoint, new ArraySegment<byte>(bytes));
+            return new ArraySegment<byte>(Encoding.UTF8.GetBytes(type.FullName + "\n" + JsonConvert.SerializeObject(message)));
+        }
+
+        private void Deliver(CoopPeer peer, INetMessage message, ArraySegment<byte> datagram)
+        {
+            if (peer.IsSelf) Dispatch(peer, message);
+            else if (_bearer != null && _connections.ContainsKey(peer.Endpoint)) _bearer.Send(peer.Endpoint, datagram);
         }
 
         /// <summary>Host side: sends ActionRollbackMessage to that connection.</summary>

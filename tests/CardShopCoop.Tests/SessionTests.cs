@@ -139,6 +139,8 @@ namespace CardShopCoop.Tests
             }
 
             Assert.False(bob.Context.InSession);
+            Assert.False(ann.Context.IsHost);
+            Assert.Null(ann.Manager.GetComponent<ServerSide>());
             Assert.Contains("[GUI] Label: x2", output.ToString());
             Assert.Equal("Ann: left the session", CoopAlert.Detail);
             GUI.Clicks.Add("Dismiss");

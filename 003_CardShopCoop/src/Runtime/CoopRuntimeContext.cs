@@ -74,6 +74,7 @@ namespace CardShopCoop.Runtime
             if (bearer == null) return;
             if (tell) Broadcast(new LeaveMessage());
             _bearer = null;
+            IsHost = false;
             bearer.PeerAvailable -= OnPeerAvailable;
             bearer.PeerClosed -= OnPeerClosed;
             foreach (CoopPeer peer in _peers) peer.State = ConnectionState.Disconnected;

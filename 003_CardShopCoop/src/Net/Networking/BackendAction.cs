@@ -1,9 +1,7 @@
 using System;
 
-namespace CardShopCoop.Net.Networking
+namespace CardShopCoop.Net.Networking.Settings
 {
-    public enum ActionPhase { BeforeStart, Live, Any }
-
     public sealed class BackendAction
     {
         public string Id { get; set; } = default!;

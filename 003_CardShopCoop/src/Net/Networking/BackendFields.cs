@@ -3,15 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 
-namespace CardShopCoop.Net.Networking
+namespace CardShopCoop.Net.Networking.Settings
 {
-    public enum FieldId
-    {
-        IpAddress, Port, Password, Lobby, LobbyName, MaxPlayers, Public, AutoForward
-    }
-
-    public enum FieldKind { Text, Port, Password, Toggle, Number }
-
     public sealed class BackendField
     {
         public FieldId Id { get; set; } = default!;
@@ -81,15 +74,6 @@ namespace CardShopCoop.Net.Networking
         public int Number(FieldId id) => _values.TryGetValue(id, out var value) ? (int)value : 0;
         public bool Flag(FieldId id) => _values.TryGetValue(id, out var value) && (bool)value;
         public IEnumerable<KeyValuePair<FieldId, object>> Entries => _values;
-    }
-
-    // Lifecycle state of the host-owned port mapping (operations already gated by AutoForward live
-    // in the backend/AutoPortMapping; this is the shared vocabulary for diagnostics/persisted status).
-    public enum ForwardState
-    {
-        None,       // never attempted / no status recorded
-        Mapped,     // active mapping (or known achieved a previous time)
-        Declined    // the user or router declined automatic forwarding
     }
 
     public sealed class ConnectionInfo

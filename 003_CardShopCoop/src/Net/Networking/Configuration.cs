@@ -15,7 +15,14 @@ namespace CardShopCoop.Net.Networking
     public enum ConnectMode { Host, Join }
     public enum FieldKind { Text, Port, Password, Toggle, Number }
     public enum FieldId { IpAddress, Port, Password, Lobby, LobbyName, MaxPlayers, Public, AutoForward }
-    public enum ForwardState { None, Mapped, Declined }
+    // Lifecycle state of the host-owned port mapping (operations already gated by AutoForward live
+    // in the backend/AutoPortMapping; this is the shared vocabulary for diagnostics/persisted status).
+    public enum ForwardState
+    {
+        None,       // never attempted / no status recorded
+        Mapped,     // active mapping (or known achieved a previous time)
+        Declined    // the user or router declined automatic forwarding
+    }
 
     public interface IBackendConnectCallbacks
     {

@@ -25,7 +25,7 @@ namespace CardShopCoop.Modules.Shop
     public sealed class ShopRenameLockRequestMessage : IPredictedMessage, INetMessage
     {
         public System.Guid PredictionId { get; set; }
-        public byte Op; // CoopRenameLockOp
+        public byte Op; // ShopRenameLockOp
     }
 
     // Owner's in-progress name, mirrored to the other players.

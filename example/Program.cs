@@ -15,6 +15,7 @@ using CardShopCoop.Net.Datagrams;
 using CardShopCoop.Net.Networking;
 using CardShopCoop.Runtime;
 using UnityEngine;
+using Settings = CardShopCoop.Net.Networking.Settings;
 
 namespace CardShopCoop.Example
 {
@@ -101,7 +102,7 @@ namespace CardShopCoop.Example
         public IReadOnlyList<BackendField> GetFields(ConnectMode mode) => new[]
         {
             new BackendField(FieldId.IpAddress, "Address", FieldKind.Text, "127.0.0.1", true),
-            new BackendField(FieldId.Port, "Port", FieldKind.Port, "28615", true)
+            new BackendField(FieldId.Port, "Port", FieldKind.Port, Settings.ConnectionInfo.DefaultPort.ToString(), true)
         };
 
         public void Connect(ConnectionId attempt, ConnectMode mode, FieldValues values, IBackendConnectCallbacks callbacks)
@@ -111,7 +112,7 @@ namespace CardShopCoop.Example
                 callbacks.Failed(attempt, "\"" + values[FieldId.IpAddress] + "\" is not an IP address.");
                 return;
             }
-            var endpoint = new IPEndPoint(address, values.GetInt(FieldId.Port, 28615));
+            var endpoint = new IPEndPoint(address, values.GetInt(FieldId.Port, Settings.ConnectionInfo.DefaultPort));
             _bearer = new UdpBearer(endpoint, mode == ConnectMode.Host);
             callbacks.BearerReady(attempt, _bearer);
             callbacks.Connected(attempt);

@@ -115,7 +115,4 @@ namespace UnityEngine
             if (Written.Add(kind + ": " + text)) Console.WriteLine("[GUI] " + kind + ": " + text);
         }
     }
-
-    /// <summary>Named by an alias only; the project calls none of its members.</summary>
-    public static class Debug { }
 }

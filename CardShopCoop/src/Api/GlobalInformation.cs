@@ -26,7 +26,7 @@ namespace CardShopCoop.Api
 
         /// <summary>
         /// Applies a transformation and publishes the returned value. This is not an
-        /// atomic tester-and-setter.
+        /// atomic test-and-set.
         /// </summary>
         public static T Mutate(Func<T, T> update)
         {

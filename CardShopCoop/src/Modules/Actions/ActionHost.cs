@@ -10,7 +10,7 @@ namespace CardShopCoop.Modules.Actions
     {
         // Admits when requested is positive, used is non-negative and used + requested stays within
         // capacity; any other request is rejected.
-        public static bool Admit(CoopRuntimeContext context, int connectionId, System.Guid actionId,
+        public static bool Admit(CoopRuntimeContext context, int connectionId, Guid actionId,
             int used, int capacity, int requested)
         {
             // Example: used 3, capacity 5. Requested 2 is admitted (5 <= 5), requested 3 is
@@ -23,8 +23,8 @@ namespace CardShopCoop.Modules.Actions
             return false;
         }
 
-        public static bool Resolve(CoopRuntimeContext context, int connectionId, System.Guid actionId,
-            System.Func<bool> apply)
+        public static bool Resolve(CoopRuntimeContext context, int connectionId, Guid actionId,
+            Func<bool> apply)
         {
             // A null apply counts as a refusal. Apply runs once, and a false result sends the
             // rejection.
@@ -37,7 +37,7 @@ namespace CardShopCoop.Modules.Actions
             return true;
         }
 
-        public static void Reject(CoopRuntimeContext context, int connectionId, System.Guid actionId)
+        public static void Reject(CoopRuntimeContext context, int connectionId, Guid actionId)
         {
             ActionLedger.Reject(context, connectionId, actionId);
         }

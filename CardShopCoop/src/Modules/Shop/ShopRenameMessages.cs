@@ -2,7 +2,6 @@ using UnityEngine;
 using CardShopCoop.Api;
 using CardShopCoop.Net;
 using CardShopCoop.UI;
-using Debug = UnityEngine.Debug;
 
 namespace CardShopCoop.Modules.Shop
 {

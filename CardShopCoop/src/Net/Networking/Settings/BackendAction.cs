@@ -1,3 +1,4 @@
+#nullable enable annotations
 using System;
 
 namespace CardShopCoop.Net.Networking.Settings

@@ -1,3 +1,4 @@
+#nullable enable annotations
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,8 +47,8 @@ namespace CardShopCoop.Net.Networking.Settings
         {
             if (value == null) return _values.Remove(id);
 
-            // Validate the incoming value against the field's declared kind: a SetValueMsg off the
-            // wire names an arbitrary FieldId, so a stray value whose type disagrees with the
+            // Validate the incoming value against the field's declared kind: a value off the wire
+            // may name any FieldId, so a stray value whose type disagrees with the
             // typed accessor below must never reach it (it would InvalidCastException there).
             switch (Definition.Kinds[id])
             {
@@ -89,10 +90,7 @@ namespace CardShopCoop.Net.Networking.Settings
 
         public ConnectionInfo Clone() => new ConnectionInfo(Values.Clone());
 
-        // Bounded-loopback policy lives in ONE place: loopback is exactly the IPv4 and
-        // IPv6 loopback addresses (SECURITY.md). The same check gates the backend's own
-        // socket setup, join connects, host discovery, diagnostics, and the injected
-        // seam configuration — no code grew its own notion of "local".
+        // Loopback is exactly the IPv4 and IPv6 loopback addresses.
         public static bool IsLoopbackHost(string host) =>
             IPAddress.TryParse(host?.Trim(), out var address) && IPAddress.IsLoopback(address);
     }

@@ -25,9 +25,6 @@ namespace CardShopCoop.Runtime
 
         internal IReadOnlyList<INetworkingBackend> Backends => _backends;
 
-        /// <summary>True once the current attempt's backend reported Connected.</summary>
-        internal bool IsConnected { get; private set; }
-
         internal IDisposable Add(INetworkingBackend backend)
         {
             Action<INetworkingBackend, FieldValues> join = (source, values) => _ = Join(source, values);
@@ -57,7 +54,6 @@ namespace CardShopCoop.Runtime
             _backend = backend;
             _mode = mode;
             _attempt = new ConnectionId(Interlocked.Increment(ref _attempts));
-            IsConnected = false;
             backend.Connect(_attempt, mode, values, this);
         }
 
@@ -68,7 +64,6 @@ namespace CardShopCoop.Runtime
             var attempt = _attempt;
             _backend = null;
             _attempt = default;
-            IsConnected = false;
             _context.Stop(true);
             backend?.Disconnect(attempt);
         }
@@ -78,10 +73,8 @@ namespace CardShopCoop.Runtime
             if (attempt == _attempt && _backend != null) _context.Start(bearer, _mode == ConnectMode.Host, _backend.LocalUserName);
         }
 
-        public void Connected(ConnectionId attempt)
-        {
-            if (attempt == _attempt && _backend != null) IsConnected = true;
-        }
+        /// <summary>Nothing to do: the session already runs on the bearer that BearerReady handed over.</summary>
+        public void Connected(ConnectionId attempt) { }
 
         public void Failed(ConnectionId attempt, string reason, bool retryable = false)
         {
@@ -89,7 +82,6 @@ namespace CardShopCoop.Runtime
             CoopAlert.Show("Connection failed", reason);
             _attempt = default;
             _backend = null;
-            IsConnected = false;
             _context.Stop(false);
         }
 

@@ -26,7 +26,7 @@ namespace CardShopCoop.Runtime
 
         private readonly CoopBinding _binding;
         private readonly Dictionary<DatagramPeer, CoopPeer> _connections = new Dictionary<DatagramPeer, CoopPeer>();
-        private readonly List<ICoopPeer> _peers = new List<ICoopPeer>();
+        private readonly List<CoopPeer> _peers = new List<CoopPeer>();
         private readonly List<PlayerRef> _players = new List<PlayerRef>();
         private readonly Dictionary<int, PlayerState> _states = new Dictionary<int, PlayerState>();
         private readonly HashSet<Guid> _rejected = new HashSet<Guid>();
@@ -77,7 +77,7 @@ namespace CardShopCoop.Runtime
             IsHost = false;
             bearer.PeerAvailable -= OnPeerAvailable;
             bearer.PeerClosed -= OnPeerClosed;
-            foreach (CoopPeer peer in _peers) peer.State = ConnectionState.Disconnected;
+            foreach (var peer in _peers) peer.State = ConnectionState.Disconnected;
             foreach (var state in _states.Values) state.MarkUnavailable();
             _peers.Clear();
             _connections.Clear();
@@ -266,7 +266,7 @@ namespace CardShopCoop.Runtime
         {
             if (_peers.Count == 0) return;
             var datagram = Encode(message);
-            foreach (CoopPeer other in _peers.ToArray())
+            foreach (var other in _peers.ToArray())
                 if (other != peer) Deliver(other, message, datagram);
         }
 
@@ -292,7 +292,7 @@ namespace CardShopCoop.Runtime
         internal void Reject(int connectionId, Guid actionId)
         {
             _rejected.Add(actionId);
-            var peer = _peers.Cast<CoopPeer>().FirstOrDefault(candidate => candidate.ConnectionId == connectionId);
+            var peer = _peers.FirstOrDefault(candidate => candidate.ConnectionId == connectionId);
             peer?.Send(new ActionRollbackMessage { ActionId = actionId });
         }
 
